@@ -8,6 +8,7 @@ using ESRI.ArcGIS.ADF.Serialization;
 using ESRI.ArcGIS.ADF.Web.Geometry;
 using ESRI.ArcGIS.ADF.Web.UI.WebControls;
 using ESRI.ArcGIS.ADF.Web.DataSources;
+using ESRI.ArcGIS.ADF.Web.DataSources.VirtualEarthService.Design;
 
 namespace ESRI.ArcGIS.ADF.Web.DataSources.VirtualEarthService
 {

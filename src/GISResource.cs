@@ -56,8 +56,8 @@ namespace ESRI.ArcGIS.ADF.Web.DataSources.VirtualEarthService
         }
 
         /// <summary>
-        /// Saves the token only when one was loaded or fetched; does nothing without a data source
-        /// or its state.
+        /// Saves the staging flag, and the token only when one was loaded or fetched; does nothing
+        /// without a data source or its state.
         /// </summary>
         public virtual void SaveState()
         {
@@ -70,6 +70,7 @@ namespace ESRI.ArcGIS.ADF.Web.DataSources.VirtualEarthService
                 return;
             }
 
+            this.DataSource.State[keyNonInit] = NonInitProps.Save();
             if (_token != null)
             {
                 this.DataSource.State[keyToken] = _token;

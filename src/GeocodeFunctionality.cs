@@ -5,6 +5,7 @@ using System.ComponentModel;
 using ESRI.ArcGIS.ADF.Web.Services.RestAPI;
 
 using ESRI.ArcGIS.ADF.Web.DataSources.VirtualEarthService.Services;
+using ESRI.ArcGIS.ADF.Web.DataSources.VirtualEarthService.Design;
 
 namespace ESRI.ArcGIS.ADF.Web.DataSources.VirtualEarthService
 {

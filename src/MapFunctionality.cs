@@ -4,6 +4,7 @@ using System.Web.UI.WebControls;
 using ESRI.ArcGIS.ADF.Web;
 using ESRI.ArcGIS.ADF.Web.Geometry;
 using ESRI.ArcGIS.ADF.Web.UI.WebControls;
+using WebControl = System.Web.UI.WebControls.WebControl;
 
 namespace ESRI.ArcGIS.ADF.Web.DataSources.VirtualEarthService
 {

@@ -6,6 +6,7 @@ using System.Web.SessionState;
 using ESRI.ArcGIS.ADF.Web;
 using ESRI.ArcGIS.ADF.Web.UI.WebControls;
 using ESRI.ArcGIS.ADF.Web.DataSources;
+using WebControl = System.Web.UI.WebControls.WebControl;
 
 namespace ESRI.ArcGIS.ADF.Web.DataSources.VirtualEarthService
 {

@@ -75,7 +75,8 @@ namespace ESRI.ArcGIS.ADF.Web.DataSources.VirtualEarthService
                 {
                     this.urlGeneratorJSFunction = tf.MapResource.GetJavaScriptMapMethod();
                     // The road style gets PNG32; every other style gets JPG.
-                    if (tf.MapResource.ResourceDefinition.Equals(Design.ResourceUtility.GetResourceString("MapTypeRoad")))
+                    MapResource.FromResourceDefinition(tf.MapResource.ResourceDefinition, out string mapStyle, out System.Globalization.CultureInfo culture, out bool staging);
+                    if (MapResource.MapStyles[mapStyle].Equals(Design.ResourceUtility.GetResourceString("MapTypeRoad")))
                     {
                         this.webImageFormat = Web.WebImageFormat.PNG32;
                     }

@@ -15,7 +15,7 @@ namespace ESRI.ArcGIS.ADF.Web.DataSources.VirtualEarthService
         /// see http://en.wikipedia.org/wiki/Spatial_Reference_System#WKID
         /// and http://spatialreference.org/ref/sr-org/7267/
         /// </summary>
-        private const int WKID = 102113;
+        internal const int WKID = 102113;
         #endregion
 
         #region Helpers

@@ -4,7 +4,6 @@
 # Usage: ./start.sh COMMAND ARGS...   (./start.sh alone lists the commands)
 set -e
 here=$(cd "$(dirname "$0")" && pwd)
-export MONO_IOMAP=all
 dotnet build "$here/example/Example.csproj" -nologo -v q -clp:ErrorsOnly > /dev/null
 out="$here/example/bin/Debug/net48"
 port=$(python3 -c 'import socket; s = socket.socket(); s.bind(("127.0.0.1", 0)); print(s.getsockname()[1])')

@@ -1,8 +1,10 @@
 // A plain stand-in for the host framework's identity and proxy-server types; the host itself is not
 // rebuilt here.
 using System;
-using System.Configuration;
+using System.IO;
+using System.Linq;
 using System.Net;
+using System.Xml.Linq;
 
 namespace ESRI.ArcGIS.ADF
 {
@@ -67,14 +69,16 @@ namespace ESRI.ArcGIS.ADF
     }
 
     /// <summary>
-    /// The host's proxy-server setting: the "ProxyServer" application setting of the running
-    /// program's configuration file.
+    /// The host's proxy-server setting: the "ProxyServer" application setting, read anew from the
+    /// running program's configuration file for each request.
     /// </summary>
     public static class ProxyServerConfiguration
     {
         public static void ApplySettings(WebRequest request)
         {
-            string proxy = ConfigurationManager.AppSettings["ProxyServer"];
+            string file = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
+            XElement setting = File.Exists(file) ? XDocument.Load(file).Descendants("add").FirstOrDefault(e => (string)e.Attribute("key") == "ProxyServer") : null;
+            string proxy = setting == null ? null : (string)setting.Attribute("value");
             if (!string.IsNullOrEmpty(proxy))
                 request.Proxy = new WebProxy(proxy);
         }

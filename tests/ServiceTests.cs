@@ -76,6 +76,7 @@ namespace Tests
             Assert.Same(token, ((GISResource)resource).Token);
             resource.SaveState();
             Assert.Contains(token, state.Values.Cast<object>());
+            Assert.Equal(true, state.Values.OfType<Hashtable>().Single()["Staging"]);
 
             // A wrong password can't sign in: the token comes from the state.
             GISDataSource later = MapService.Open("bob", "wrong", state);

@@ -188,8 +188,11 @@ namespace Example
         {
             IGISResource resource = Create(dataSource, ResourceType.Geocode, definition);
             IGeocodeFunctionality geocode = Functionality<IGeocodeFunctionality>(resource, "geocode");
-            foreach (AddressValue value in geocode.ReverseGeocode(new Point(x, y), false))
+            List<AddressValue> address = geocode.ReverseGeocode(new Point(x, y), false);
+            foreach (AddressValue value in address)
                 Console.WriteLine("{0}: {1}", value.FieldID, value.Value);
+            if (address.Count == 0)
+                Console.WriteLine("address: none");
             Save(dataSource, resource);
         }
 

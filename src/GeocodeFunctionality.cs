@@ -414,6 +414,11 @@ namespace ESRI.ArcGIS.ADF.Web.DataSources.VirtualEarthService
       // The input point must be in Web Mercator. It is converted to geographic coordinates because
       // the service takes longitude and latitude.
       Point point = Transform.WebMercatorToGeographic(location);
+      // A point outside the Web Mercator range has no place, so no address is found.
+      if (point == null)
+      {
+        return new List<AddressValue>();
+      }
 
       ReverseGeocodeRequest geocodeRequest = new ReverseGeocodeRequest()
                                              {

@@ -124,9 +124,8 @@ namespace ESRI.ArcGIS.ADF.Web.DataSources.VirtualEarthService
       WebImageFormat format,
       bool useMimeData, bool showAllDataFrames)
     {
-       // mapFunctionalityName is not used. HttpContext.Current must be set, so outside a web
-       // request this throws NullReferenceException.
-       return GetMapContents(format, useMimeData, showAllDataFrames, HttpContext.Current.Session); 
+       // mapFunctionalityName is not used. Outside a web request there is no session to pass on.
+       return GetMapContents(format, useMimeData, showAllDataFrames, HttpContext.Current == null ? null : HttpContext.Current.Session); 
     }
 
     /// <summary>

@@ -1,3 +1,6 @@
+// The embedded script that the script tag asks for; only a registered web resource is served.
+[assembly: System.Web.UI.WebResource("ESRI.ArcGIS.ADF.Web.DataSources.VirtualEarthService.Resources.JavaScript.ESRI.ADF.Layers.VirtualEarth.js", "text/javascript")]
+
 namespace ESRI.ArcGIS.ADF.Web.DataSources.VirtualEarthService
 {
 	using System;

@@ -94,7 +94,7 @@ namespace Tests
                 {
                     Console.SetOut(console);
                 }
-                Assert.Contains("control_mapresourcemanager.htm#virtualearth_data_source_definition", help.ToString());
+                Assert.Contains("ms-help://ESRI.EDNv9.3/NET_ADF/developer/ADF/control_mapresourcemanager.htm#virtualearth_data_source_definition", help.ToString());
             }
         }
     }

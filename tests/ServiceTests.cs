@@ -118,11 +118,21 @@ namespace Tests
                 Assert.Contains("getTileUrl(\"http://ecn.{subdomain}.tiles.virtualearth.net/tiles/r{quadkey}.png?g=1&mkt=en-US&token={token}\", [\"t0\",\"t1\",\"t2\",\"t3\"], \"" + token + "\", column, row, level)", tile.UrlGeneratorJSFunction);
                 Assert.Contains("getTileUrl: function (uriTemplate, subdomains, token, column, row, level)", ((IRequiresJavaScriptRegistration)tile).ScriptTag.InnerText);
                 Assert.Equal("Streets", toc.GetMapContents("map", WebImageFormat.PNG32, false, true).Single().Name);
+
+                // On a full page load the script tag points at the script served as a web resource.
+                ITileFunctionality loaded = (ITileFunctionality)resource.CreateFunctionality(typeof(ITileFunctionality), "loaded");
+                loaded.WebControl = new ESRI.ArcGIS.ADF.Web.UI.WebControls.WebControl() { Page = page };
+                string url = ((IRequiresJavaScriptRegistration)loaded).ScriptTag.Url;
+                HttpContext.Current = new HttpContext(new HttpRequest("", "http://localhost/" + url, url.Substring(url.IndexOf('?') + 1)), new HttpResponse(TextWriter.Null));
+                ((IHttpHandler)new System.Web.Handlers.AssemblyResourceLoader()).ProcessRequest(HttpContext.Current);
+                Assert.Equal("text/javascript", HttpContext.Current.Response.ContentType);
             }
             finally
             {
                 HttpContext.Current = null;
             }
+            // Outside a web request the contents are the same.
+            Assert.Equal("Streets", toc.GetMapContents("map", WebImageFormat.PNG32, false, true).Single().Name);
 
             // The props are saved in the data source state and restored from it.
             tile.SaveState();
@@ -163,6 +173,8 @@ namespace Tests
             Assert.Equal("Big Ben", address.Single(a => a.FieldID == "DisplayName").Value);
             Assert.Equal("London", address.Single(a => a.FieldID == "Locality").Value);
             Assert.Equal("Westminster, London, England SW1A 0AA, United Kingdom", address.Single(a => a.FieldID == "FormattedAddress").Value);
+            // East of the map's edge there is no place.
+            Assert.Empty(geocode.ReverseGeocode(new Point(25000000, 0), false));
         }
     }
 }

@@ -193,7 +193,7 @@ namespace ESRI.ArcGIS.ADF.Web.DataSources.VirtualEarthService.Design
 
     private void buttonHelp_Click(object sender, EventArgs e)
     {
-      VSUtility.DisplayMSHelp2(null, "ms-help://ESRI.EDNv9.2/NET_ADF/developer/ADF/control_mapresourcemanager.htm#virtualearth_data_source_definition");
+      VSUtility.DisplayMSHelp2(null, "ms-help://ESRI.EDNv9.3/NET_ADF/developer/ADF/control_mapresourcemanager.htm#virtualearth_data_source_definition");
     }
   }
 }

@@ -53,20 +53,20 @@ namespace ESRI.ArcGIS.ADF.Web.DataSources.VirtualEarthService
             double x = mercatorPoint.X;
             double y = mercatorPoint.Y;
             
-            double num3 = x / wgs84EarthRadius;
-            double num4 = num3 * degreesPrRadians;
+            double longitudeRadians = x / wgs84EarthRadius;
+            double longitudeDegrees = longitudeRadians * degreesPrRadians;
 
             // This wraps the angle into [-180, 180). For example x = 20037508.3427892 gives 180,
             // then floor(360/360) = 1, so the result is -180.
-            double num5 = Math.Floor((num4 + 180.0) / 360.0);
+            double turns = Math.Floor((longitudeDegrees + 180.0) / 360.0);
 
-            double latitude = num4 - (num5 * 360.0);
+            double longitude = longitudeDegrees - (turns * 360.0);
 
             // This is π/2 − 2·atan(e^(−y/R)). For example y = 0 gives π/2 − 2·(π/4) = 0.
-            double longitude = 1.5707963267948966 - (2.0 * Math.Atan(Math.Exp((-1.0 * y) / wgs84EarthRadius)));
+            double latitude = 1.5707963267948966 - (2.0 * Math.Atan(Math.Exp((-1.0 * y) / wgs84EarthRadius)));
 
-            longitude = longitude * degreesPrRadians;
-            return new Point(latitude, longitude);
+            latitude = latitude * degreesPrRadians;
+            return new Point(longitude, latitude);
         }
 
         /// <summary>
@@ -82,13 +82,13 @@ namespace ESRI.ArcGIS.ADF.Web.DataSources.VirtualEarthService
             {
                 return null;
             }
-            double num = geographicPoint.X * radiansPrDegrees;
+            double longitudeRadians = geographicPoint.X * radiansPrDegrees;
             // For example X = 180 gives π × 6378137 ≈ 20037508.34.
-            double x = wgs84EarthRadius * num;
-            double num3 = geographicPoint.Y * radiansPrDegrees;
+            double x = wgs84EarthRadius * longitudeRadians;
+            double latitudeRadians = geographicPoint.Y * radiansPrDegrees;
             // 3189068.5 is 6378137 / 2, so this equals R·ln(tan(π/4 + φ/2)). Y = 0 gives ln(1) =
             // 0, while Y = ±90 makes the log argument zero or infinite, giving an infinite Y.
-            double y = 3189068.5 * Math.Log((1.0 + Math.Sin(num3)) / (1.0 - Math.Sin(num3)));
+            double y = 3189068.5 * Math.Log((1.0 + Math.Sin(latitudeRadians)) / (1.0 - Math.Sin(latitudeRadians)));
 
             return new Point(x, y);
         }

@@ -127,19 +127,19 @@ namespace ESRI.ArcGIS.ADF.Web.DataSources.VirtualEarthService
 		/// </summary>
 		public double GetScale(Envelope extent, int mapWidth, int mapHeight)
 		{
-            // Holds the centre Y in meters, not an angle; the next lines turn it into a latitude.
-            double latitude_rad =  extent.YMin + extent.Height * .5;
-            const double toRad = 1.5707963267948966; // 90 in radians
+            // The centre Y in meters; the next lines turn it into a latitude.
+            double centerY =  extent.YMin + extent.Height * .5;
+            const double halfPi = 1.5707963267948966; // 90 in radians
             const double metersPerRadius = 6378137.0; 
             const double circumference = metersPerRadius * 2.0 * Math.PI; 
             // Inverse spherical Mercator: latitude = π/2 − 2·atan(e^(−y/R)), so Y 0 gives latitude
             // 0.
-            double latitude = toRad - 2 * Math.Atan(Math.Exp((-1.0 * latitude_rad) / metersPerRadius));
+            double latitude = halfPi - 2 * Math.Atan(Math.Exp((-1.0 * centerY) / metersPerRadius));
             double pixelRes = extent.Width / mapWidth;
-            double pixelResatTileZLev = circumference / pixelRes;
+            double worldWidthInPixels = circumference / pixelRes;
             // Reduces to pixelRes·cos(latitude): the ground size of one pixel shrinks away from
             // the equator.
-            double res = Math.Cos(latitude)* 2.0 * Math.PI * metersPerRadius / pixelResatTileZLev;
+            double res = Math.Cos(latitude)* 2.0 * Math.PI * metersPerRadius / worldWidthInPixels;
             // 39.37 inches per meter turns meters per pixel into a scale for the given dpi.
             return res * this.DisplaySettings.ImageDescriptor.Dpi * 39.37;		}
 

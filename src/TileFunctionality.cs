@@ -94,8 +94,8 @@ namespace ESRI.ArcGIS.ADF.Web.DataSources.VirtualEarthService
 			{
 				// The script tag is built only while a Page handles the current request; otherwise
 				// it stays null.
-				bool webAppland = ( System.Web.HttpContext.Current != null && System.Web.HttpContext.Current.Handler is System.Web.UI.Page );
-				if ( webAppland )
+				bool inPageRequest = ( System.Web.HttpContext.Current != null && System.Web.HttpContext.Current.Handler is System.Web.UI.Page );
+				if ( inPageRequest )
 				{
 					string url = string.Empty;
 					// script includes for JS in this control

@@ -21,7 +21,7 @@ namespace ESRI.ArcGIS.ADF.Web.DataSources.VirtualEarthService
             get
             {
                 // Always returns the same definition; the setter drops any value assigned to it.
-                return "Bing Maps";
+                return GISDataSource.VirtualEarthDataSourceName;
             }
             set
             {

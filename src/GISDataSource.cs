@@ -505,7 +505,7 @@ namespace ESRI.ArcGIS.ADF.Web.DataSources.VirtualEarthService
             {
               // Only the exact localized "Staging" text selects staging; any other non-empty value
               // selects production.
-              staging = (serviceTypeParameter.DefaultValue == ResourceUtility.GetResourceString("Staging") ? true : false);
+              staging = serviceTypeParameter.DefaultValue == ResourceUtility.GetResourceString("Staging");
               resourceInfo.ResourceDefinition = GeocodeResource.ToResourceDefinition(
                 staging);
             }

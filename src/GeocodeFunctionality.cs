@@ -400,8 +400,7 @@ namespace ESRI.ArcGIS.ADF.Web.DataSources.VirtualEarthService
         return null;
       }
       // Yields null if the row holds no Point in the geometry column.
-      Point point = row["ADF Geometry"] as Point;
-      return point;
+      return row["ADF Geometry"] as Point;
     }
 
     public List<AddressValue> ReverseGeocode(Point location, bool bReturnIntersection)

@@ -140,7 +140,7 @@ namespace ESRI.ArcGIS.ADF.Web.DataSources.VirtualEarthService.Design
       this.ShowIcon = false;
       this.ShowInTaskbar = false;
       this.SizeGripStyle = System.Windows.Forms.SizeGripStyle.Hide;
-      this.Load += new System.EventHandler(this.VirtualEarthDataSourceDefinitionEditorForm_Load);
+      this.Load += new System.EventHandler(this.VirtualEarthServiceGeocodeResourceDefinitionEditorForm_Load);
       ((System.ComponentModel.ISupportInitialize)(this.pictureBox1)).EndInit();
       this.ResumeLayout(false);
       this.PerformLayout();
@@ -148,7 +148,7 @@ namespace ESRI.ArcGIS.ADF.Web.DataSources.VirtualEarthService.Design
     }
     #endregion // Windows Form Designer generated code
 
-    private void VirtualEarthDataSourceDefinitionEditorForm_Load(object sender, System.EventArgs e)
+    private void VirtualEarthServiceGeocodeResourceDefinitionEditorForm_Load(object sender, System.EventArgs e)
     {
       // Load runs after Initialize, so the checkbox shows the setting parsed from the current
       // definition.

@@ -198,7 +198,7 @@ namespace ESRI.ArcGIS.ADF.Web.DataSources.VirtualEarthService.Design
             this.ShowIcon = false;
             this.ShowInTaskbar = false;
             this.SizeGripStyle = System.Windows.Forms.SizeGripStyle.Hide;
-            this.Load += new System.EventHandler(this.VirtualEarthDataSourceDefinitionEditorForm_Load);
+            this.Load += new System.EventHandler(this.VirtualEarthServiceMapResourceDefinitionEditorForm_Load);
             ((System.ComponentModel.ISupportInitialize)(this.pictureBox1)).EndInit();
             this.ResumeLayout(false);
             this.PerformLayout();
@@ -208,7 +208,7 @@ namespace ESRI.ArcGIS.ADF.Web.DataSources.VirtualEarthService.Design
 
         #region Event Handlers
         // Event handlers
-        private void VirtualEarthDataSourceDefinitionEditorForm_Load(object sender, EventArgs e)
+        private void VirtualEarthServiceMapResourceDefinitionEditorForm_Load(object sender, EventArgs e)
         {
             this.comboBoxMapType.Items.Clear();
             // The list shows the display values of MapStyles; Value later maps the chosen text

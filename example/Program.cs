@@ -1,5 +1,5 @@
 // The example program does the host's part, and no more: it creates the data source as the host
-// does, runs one job a command on the user's input and prints what comes back.
+// does, runs one of the plug-in's tasks a command on the user's input and prints what comes back.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -9,7 +9,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The jobs and rules that need no map service: definitions, resource details, configuration,
+    /// The tasks and rules that need no map service: definitions, resource details, configuration,
     /// map scale and settings.
     /// </summary>
     public class DefinitionTests

@@ -15,7 +15,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The jobs that talk to the map service, run against its stand-in as the host runs them.
+    /// The tasks that talk to the map service, run against its stand-in as the host runs them.
     /// </summary>
     public class ServiceTests : IClassFixture<MapService>
     {
